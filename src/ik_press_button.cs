@@ -85,14 +85,13 @@ public class ik_press_button : MonoBehaviour
     {
         var time = 0f;
         var startPos = target.position;
-        // The last step lerps with a fraction below 1, so the target can stop just short of the
-        // destination. The next move starts from there.
         while (time < duration)
         {
             target.position = Vector3.Lerp(startPos, destination, time / duration);
             time += Time.deltaTime;
             yield return null;
         }
+        target.position = destination;
     }
     
     
