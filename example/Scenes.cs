@@ -27,9 +27,6 @@ public static class Scenes
             case "spider": Spider(); break;
             case "baked": Baked(); break;
             case "character": Character(); break;
-            
-            
-            
             default: return false;
         }
         new GameObject("quit_manager").AddComponent<QuitManager>();
@@ -64,14 +61,16 @@ public static class Scenes
     /// <summary>The state that the scene's jobs change, one short line per object.</summary>
     public static IEnumerable<string> Describe() => describe();
 
-    public static T Get<T>(object owner, string field) =>
-        (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+    public static T Get<T>(object owner, string field) => (T)Field(owner.GetType(), field).GetValue(owner);
+
+    private static FieldInfo Field(Type type, string name) =>
+        type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
     private static T Set<T>(T component, params (string field, object value)[] fields)
     {
         foreach (var (field, value) in fields)
         {
-            typeof(T).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+            Field(typeof(T), field).SetValue(component, value);
         }
         return component;
     }
@@ -175,8 +174,9 @@ public static class Scenes
         var body = Make("spider", Vector3.zero);
         var walk = body.AddComponent<movement>();
         body.AddComponent<TriggerControl>();
-        body.AddComponent<BoxCollider>().size = new Vector3(0.6f, 0.3f, 0.8f);
-        body.GetComponent<BoxCollider>().center = new Vector3(0, 0.6f, 0);
+        var collider = body.AddComponent<BoxCollider>();
+        collider.size = new Vector3(0.6f, 0.3f, 0.8f);
+        collider.center = new Vector3(0, 0.6f, 0);
         var rays = Make("rays", new Vector3(0, 1.095f, 0.3f), body.transform);
         string[] corners = { "fl", "fr", "bl", "br" };
         var legs = new Dictionary<string, (Transform tip, TargetLogic target)>();
@@ -259,7 +259,7 @@ public static class Scenes
     }
 
     private static string State(Animator animator) =>
-        $"state={animator.currentState ?? "-"} t={animator.GetCurrentAnimatorStateInfo(0).normalizedTime.ToString("F2", CultureInfo.InvariantCulture)}";
+        $"state={animator.currentState ?? "-"} t={Number(animator.GetCurrentAnimatorStateInfo(0).normalizedTime)}";
 
     private static string Number(float value) => value.ToString("F2", CultureInfo.InvariantCulture);
 }

@@ -34,11 +34,17 @@ namespace UnityEngine
         internal Vector3 min => transform.position + center - size / 2;
         internal Vector3 max => transform.position + center + size / 2;
 
-        internal bool Holds(Vector3 point) =>
-            Enumerable.Range(0, 3).All(i => point[i] >= min[i] && point[i] <= max[i]);
+        internal bool Holds(Vector3 point)
+        {
+            var (low, high) = (min, max);
+            return Enumerable.Range(0, 3).All(i => point[i] >= low[i] && point[i] <= high[i]);
+        }
 
-        internal bool HoldsInside(Vector3 point) =>
-            Enumerable.Range(0, 3).All(i => point[i] > min[i] && point[i] < max[i]);
+        internal bool HoldsInside(Vector3 point)
+        {
+            var (low, high) = (min, max);
+            return Enumerable.Range(0, 3).All(i => point[i] > low[i] && point[i] < high[i]);
+        }
     }
 
     /// <summary>
@@ -89,6 +95,7 @@ namespace UnityEngine
             var ray = direction.normalized;
             foreach (var box in Solid().Where(box => (layerMask & (1 << box.gameObject.layer)) != 0 && !box.Holds(origin)))
             {
+                var (low, high) = (box.min, box.max);
                 float near = 0, far = maxDistance;
                 var normal = Vector3.zero;
                 var hit = true;
@@ -96,14 +103,15 @@ namespace UnityEngine
                 {
                     if (Mathf.Abs(ray[axis]) < 1e-8f)
                     {
-                        hit = origin[axis] >= box.min[axis] && origin[axis] <= box.max[axis];
+                        hit = origin[axis] >= low[axis] && origin[axis] <= high[axis];
                         continue;
                     }
-                    var t1 = (box.min[axis] - origin[axis]) / ray[axis];
-                    var t2 = (box.max[axis] - origin[axis]) / ray[axis];
-                    if (System.MathF.Min(t1, t2) > near)
+                    var t1 = (low[axis] - origin[axis]) / ray[axis];
+                    var t2 = (high[axis] - origin[axis]) / ray[axis];
+                    var entry = System.MathF.Min(t1, t2);
+                    if (entry > near)
                     {
-                        near = System.MathF.Min(t1, t2);
+                        near = entry;
                         normal = new Vector3(axis == 0 ? 1 : 0, axis == 1 ? 1 : 0, axis == 2 ? 1 : 0) * (ray[axis] > 0 ? -1 : 1);
                     }
                     far = System.MathF.Min(far, System.MathF.Max(t1, t2));
