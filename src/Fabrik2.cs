@@ -13,6 +13,7 @@ public class Fabrik2 : MonoBehaviour
     [SerializeField] private Transform target;
     [SerializeField] private Transform pole;
     [SerializeField] private float tolerance = 0.001f;
+    [SerializeField] private int iterations = 10;
     [SerializeField] private bool zRotation;
 
     private float[] jointDistances;
@@ -68,8 +69,9 @@ public class Fabrik2 : MonoBehaviour
         else
         {
             var distanceToTarget = (tempPositions[chainLen] - target.position).sqrMagnitude;
-            // This repeats until the leaf is within tolerance; no iteration count bounds it.
-            while (distanceToTarget > tolerance * tolerance)
+            // This repeats until the leaf is within tolerance, at most iterations passes: a target
+            // nearer the root than the chain can fold is never reached.
+            for (var i = 0; i < iterations && distanceToTarget > tolerance * tolerance; i++)
             {
                 ForwardReachingPass();
                 BackwardReachingPass();

@@ -70,8 +70,8 @@ public class FabrikIk : MonoBehaviour
         //Check for target
         if (Target == null)
         {
-            // Without a Target, arrays are allocated but bone lengths and start rotations stay
-            // unset. ResolveIK returns early while Target is null.
+            // Without a Target, arrays are allocated but bones, lengths and start rotations stay
+            // unset. ResolveIK returns early while Target is null, and calls Init once it is set.
             return;
         }
 
@@ -122,8 +122,9 @@ public class FabrikIk : MonoBehaviour
         {
             return;
         }
-        // Changing ChainLength at runtime reallocates the arrays and re-measures the bones.
-        if (BonesLength.Length != ChainLength)
+        // Changing ChainLength at runtime, or a Target set after Awake, reallocates the arrays and
+        // re-measures the bones.
+        if (BonesLength.Length != ChainLength || Bones[0] == null)
         {
             Init();
         }
@@ -196,7 +197,7 @@ public class FabrikIk : MonoBehaviour
             }
         }
 
-        for (var i = 0; i < Positions.Length - 1; i++)
+        for (var i = 0; i < Positions.Length; i++)
         {
             if (CalcRotations)
             {
@@ -208,6 +209,12 @@ public class FabrikIk : MonoBehaviour
                 {
                     Bones[i].rotation = Quaternion.FromToRotation(StartDirectionSucc[i], Positions[i + 1] - Positions[i]) * StartRotationBone[i];
                 }
+            }
+
+            // The leaf has no next joint to look at, so it keeps the target's rotation.
+            if (i == Positions.Length - 1)
+            {
+                break;
             }
 
             // LookAt replaces pitch and yaw of any rotation set above. Only the previous roll

@@ -52,12 +52,11 @@ public class SpiderMovement : MonoBehaviour
         {
             var velMove = verticalMove * spiderSpeed;
             
-            // A layer-6 surface within 1.1 units ahead makes the spider climb. The speed is
-            // frame-time dependent: 4 * 0.016 * 100 = 6.4 units/s at 60 fps.
+            // A layer-6 surface within 1.1 units ahead makes the spider climb at its walking speed.
             if (Physics.Raycast(this.transform.position, transform.forward, out RaycastHit hit, 1.1f, layerMask))
             {
                 Debug.Log("hit");
-                spiderVelocity.y = velMove*Time.deltaTime * 100f;
+                spiderVelocity.y = velMove;
 
             }
             else

@@ -43,6 +43,14 @@ public class ButtonsTests
         Assert.True(Vector3.Angle(Find("arm2").position - Find("arm1").position, toTarget) < 0.1f);
     }
 
+    [Fact]
+    public void TargetNearerTheShoulderThanTheArmFoldsStillEndsTheFrame()
+    {
+        Scenes.Build("buttons");
+        var target = Find("arm0").position + new Vector3(0, -0.05f, 0);
+        Assert.True(System.Threading.Tasks.Task.Run(() => EnabledRig(target, new Vector3(0.8f, 1, 0))).Wait(10000));
+    }
+
     [Theory]
     [InlineData(-1f)]
     [InlineData(1f)]

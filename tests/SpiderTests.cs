@@ -75,7 +75,7 @@ public class SpiderTests
     }
 
     [Fact]
-    public void LegWithoutTargetIsLeftAsItIs()
+    public void LegWithoutTargetIsLeftAsItIsUntilOneIsSet()
     {
         Find("leg_fl2").GetComponent<FabrikIk>().Target = null;
         var knee = Find("leg_fl1").localPosition;
@@ -83,6 +83,9 @@ public class SpiderTests
         Scenes.Run("30");
         Assert.Equal(knee, Find("leg_fl1").localPosition);
         Assert.Equal(tip, Find("leg_fl2").localPosition);
+        Find("leg_fl2").GetComponent<FabrikIk>().Target = Find("target_fl");
+        Scenes.Run("1");
+        Assert.True(Vector3.Distance(Find("leg_fl2").position, Find("target_fl").position) < 0.01f);
     }
 
     [Fact]
