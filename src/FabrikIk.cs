@@ -211,7 +211,7 @@ public class FabrikIk : MonoBehaviour
                 }
             }
 
-            // The leaf has no next joint to look at, so it keeps the target's rotation.
+            // The leaf has no next joint to look at; it keeps the target's rotation set above, if any.
             if (i == Positions.Length - 1)
             {
                 break;
