@@ -138,8 +138,8 @@ public class Fabrik2 : MonoBehaviour
             // turning the bend toward the pole.
             var plane = new Plane(tempPositions[i + 1] - tempPositions[i-1], tempPositions[i-1]);
             Vector3 closestPoint = plane.ClosestPointOnPlane(pole.position);
-            float singedAngle = Vector3.SignedAngle(plane.ClosestPointOnPlane(tempPositions[i]) - tempPositions[i-1], closestPoint - tempPositions[i-1], plane.normal);
-            tempPositions[i] = Quaternion.AngleAxis(singedAngle, plane.normal) * (tempPositions[i] - tempPositions[i-1]) + tempPositions[i-1];
+            float signedAngle = Vector3.SignedAngle(plane.ClosestPointOnPlane(tempPositions[i]) - tempPositions[i-1], closestPoint - tempPositions[i-1], plane.normal);
+            tempPositions[i] = Quaternion.AngleAxis(signedAngle, plane.normal) * (tempPositions[i] - tempPositions[i-1]) + tempPositions[i-1];
         }
     }
 
