@@ -25,7 +25,7 @@ public class movement : MonoBehaviour
     {
         // Sets _up and _forwards before the first move.
         calculateRotation();
-        originalRaysPos = new Vector3(rays.position.x, rays.position.y, rays.position.z);
+        originalRaysPos = rays.position;
         originalXPos = transform.position.x;
         originalYRot = transform.rotation.eulerAngles.y;
     }
@@ -88,9 +88,9 @@ public class movement : MonoBehaviour
 
         // Casts 5 units down along body down, starting groundDist above, on layer 6. The body is
         // pulled toward the hit at 0.3 units/s.
-        if (Physics.Raycast(transform.position + transform.up * groundDist, -transform.up, out RaycastHit hit2, 5f, layerMask))
+        if (Physics.Raycast(transform.position + transform.up * groundDist, -transform.up, out RaycastHit hit, 5f, layerMask))
         {
-            transform.position = Vector3.MoveTowards(transform.position, hit2.point, 0.3f * Time.deltaTime);
+            transform.position = Vector3.MoveTowards(transform.position, hit.point, 0.3f * Time.deltaTime);
         }
     }
 }
