@@ -134,9 +134,6 @@ public class FabrikIk : MonoBehaviour
         {
             Positions[i] = Bones[i].position;
         }
-        
-        var RootRot = Bones[0].parent != null ? Bones[0].parent.rotation : Quaternion.identity;
-        _ = RootRot * Quaternion.Inverse(StartRotationRoot);
 
         //Check for distance
         if ((Target.position - Positions[0]).sqrMagnitude >= CompleteLength * CompleteLength)
